@@ -35,9 +35,9 @@ namespace TelveTia
                     DateTime curTimeUtc = DateTime.Now;
                     DateTime curTimeLocal = curTimeUtc.ToLocalTime();
                     // The file name includes the time down to the second, so each second gets its
-                    // own file; "hh" is 12-hour, so 09:00 and 21:00 map to the same name.
+                    // own file.
                     string pathname = Path.Combine(curdir, appname +
-                        curTimeLocal.ToString("yyyyMMdd-hhmmss") + ".log");
+                        curTimeLocal.ToString("yyyyMMdd-HHmmss") + ".log");
                     curTimeUtc = DateTime.Now;
                     curTimeLocal = curTimeUtc.ToLocalTime();
 

@@ -534,10 +534,10 @@ namespace TelveTia
                         string strMinute = buf[1].Trim();
                         int nHour = Convert.ToInt32(strHour);
                         int nMinute = Convert.ToInt32(strMinute);
-                        // Despite the name, nMinute becomes minutes plus hours times 24, so an EC
-                        // string "10:30" yields 30 + 240 = 270. A string without a colon throws on
-                        // buf[1] and the catch turns the result into "-1".
-                        nMinute += nHour * 24;
+                        // nMinute becomes the total on-time in minutes, so an EC string "10:30"
+                        // yields 30 + 600 = 630. A string without a colon throws on buf[1] and the
+                        // catch turns the result into "-1".
+                        nMinute += nHour * 60;
                         strReturn = nMinute.ToString();
                     }
                 }

@@ -146,7 +146,7 @@ namespace SyvoLor
 
             t = shuffled[19];
             shuffled[19] = shuffled[3];
-            shuffled[3] = shuffled[19];
+            shuffled[3] = t;
             return new string(shuffled);
         }
 
@@ -208,7 +208,7 @@ namespace SyvoLor
             if (snInCaps.Equals("SYSTEM")) return false;
             if (snInCaps.Equals("............")) return false;
             if (snInCaps.Equals("$(DEFAULT_STRING)")) return false;
-            if (snInCaps.Equals("ÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿ")) return false;
+            if (sn.Equals("ÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿÿ")) return false;
 
             return true;
         }

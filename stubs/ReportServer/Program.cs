@@ -65,6 +65,7 @@ namespace ReportServer
                     reports.Add(rpt);
                     computers.Add(rpt.ComputerSn);
                     response.StatusCode = (int)HttpStatusCode.Created;
+                    response.ContentLength64 = 0;
                     return;
                 case "PUT 0":
                     rpt = ReadReport(request);
@@ -121,8 +122,10 @@ namespace ReportServer
         private static void Write<T>(HttpListenerResponse response, T value)
         {
             HttpContent content = new ObjectContent<T>(value, new JsonMediaTypeFormatter());
+            byte[] body = content.ReadAsByteArrayAsync().Result;
             response.ContentType = content.Headers.ContentType.ToString();
-            content.CopyToAsync(response.OutputStream).Wait();
+            response.ContentLength64 = body.Length;
+            response.OutputStream.Write(body, 0, body.Length);
         }
     }
 }

@@ -1,0 +1,39 @@
+using System;
+using System.IO;
+using System.Linq;
+using TelveTia;
+using Xunit;
+
+namespace Tests
+{
+    public class LogTests
+    {
+        [Fact]
+        public void InfoGoesToTheFileOfItsSecondWithLevelAndTimestamp()
+        {
+            DateTime before = DateTime.Now;
+            Log.init(false);
+            try
+            {
+                Log.i("report {0} sent", 7);
+            }
+            finally
+            {
+                Log.init(true);
+            }
+            DateTime after = DateTime.Now;
+
+            // writeLog names the file after the app and the local time to the second, 24-hour.
+            string path = new[] { before, after }
+                .Select(t => Path.Combine(Directory.GetCurrentDirectory(),
+                    AppDomain.CurrentDomain.FriendlyName + t.ToString("yyyyMMdd-HHmmss") + ".log"))
+                .First(File.Exists);
+            string line = File.ReadAllLines(path).Last();
+            File.Delete(path);
+
+            Assert.Matches(@"^INFO \d{8} \d{2}:\d{2}:\d{2}\.\d{3}: report 7 sent$", line);
+            DateTime stamp = DateTime.ParseExact(line.Substring(5, 21), "yyyyMMdd HH:mm:ss.fff", null);
+            Assert.InRange(stamp, before.AddMilliseconds(-1), after);
+        }
+    }
+}
