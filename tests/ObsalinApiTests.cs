@@ -19,7 +19,7 @@ namespace Tests
         [Fact]
         public void WithoutEapiCpuTempIsTheHighestOpenHardwareMonitorSensorRounded()
         {
-            using (new EnvironmentScope().Set("EAPI_INIT_STATUS", EAPI_STATUS_ERROR.ToString())
+            using (var env = new EnvironmentScope().Set("EAPI_INIT_STATUS", EAPI_STATUS_ERROR.ToString())
                 .Set("OHM_CPU_TEMP1", "41.2").Set("OHM_CPU_TEMP2", "52.6"))
             {
                 ObsalinApi.EApiLibrariesInitialize();
@@ -30,7 +30,7 @@ namespace Tests
                     Assert.Equal(53, ObsalinApi.getCpuTemp());
                     Assert.Equal(53, ObsalinApi.getCpuTempMax());
 
-                    System.Environment.SetEnvironmentVariable("OHM_CPU_TEMP2", "44.4");
+                    env.Set("OHM_CPU_TEMP2", "44.4");
                     Assert.Equal(44, ObsalinApi.getCpuTemp());
                     Assert.Equal(53, ObsalinApi.getCpuTempMax());
                 }
@@ -44,7 +44,7 @@ namespace Tests
         [Fact]
         public void BoardPathFillsTheReportFromEapiAndTheEc()
         {
-            using (new EnvironmentScope().Set("EAPI_INIT_STATUS", "0").Set("EAPI_CPU_TEMP", "3282")
+            using (var env = new EnvironmentScope().Set("EAPI_INIT_STATUS", "0").Set("EAPI_CPU_TEMP", "3282")
                 .Set("EAPI_BACKLIGHT", "128").Set("ECIO_PANEL_ON_TIME", "10:30")
                 .Set("EAPI_FAN_CPU", "2450").Set("EAPI_FAN_CPU2", "1875")
                 .Set("EAPI_VOLTAGE_12V", "12340").Set("EAPI_VOLTAGE_VBAT", "3010"))
@@ -65,11 +65,11 @@ namespace Tests
                 Assert.True(Report.isValidReportVerifier(rpt));
 
                 // An EC string without a colon is no reading.
-                System.Environment.SetEnvironmentVariable("ECIO_PANEL_ON_TIME", "630");
+                env.Set("ECIO_PANEL_ON_TIME", "630");
                 Assert.Equal("-1", ObsalinApi.getMonitorBacklightHours());
 
                 // A library that was set up already counts as success.
-                System.Environment.SetEnvironmentVariable("EAPI_INIT_STATUS", "0xFFFFFFFE");
+                env.Set("EAPI_INIT_STATUS", "0xFFFFFFFE");
                 Assert.Equal(0u, ObsalinApi.EApiLibrariesInitialize());
             }
         }
