@@ -34,9 +34,8 @@ namespace System.Management
             this.query = query;
         }
 
-        public ManagementObjectSearcher(string scope, string query)
+        public ManagementObjectSearcher(string scope, string query) : this(query)
         {
-            this.query = query;
         }
 
         public ManagementObjectCollection Get()

@@ -6,14 +6,14 @@
 #include <stdio.h>
 #include "env.h"
 
-static int valid_screen(int32_t screen)
-{
-    return screen >= 0 && (unsigned long)screen < env_ulong("OBSALIN_SCREEN_COUNT", 1);
-}
-
 int32_t ObsalinGetScreenCount(void)
 {
     return (int32_t)env_ulong("OBSALIN_SCREEN_COUNT", 1);
+}
+
+static int valid_screen(int32_t screen)
+{
+    return screen >= 0 && screen < ObsalinGetScreenCount();
 }
 
 uint64_t ObsalinGetPhysicalTouchCount(int32_t screen)
