@@ -132,7 +132,9 @@ namespace SyvoLor
                 + rpt.MonitorBacklightLevel + "a"
                 + rpt.Status + "&";
 
-            byte[] hashBytes = new SHA1Managed().ComputeHash(Encoding.UTF8.GetBytes(txt));
+            byte[] hashBytes;
+            using (SHA1Managed sha1 = new SHA1Managed())
+                hashBytes = sha1.ComputeHash(Encoding.UTF8.GetBytes(txt));
             string result = string.Concat(hashBytes.Select(b => b.ToString("X2")));
 
             char[] shuffled = result.ToCharArray();
@@ -164,13 +166,13 @@ namespace SyvoLor
 
             // add 4 random hex characters to the beginning of the string
             for (int i = 0; i < 4; i++)
-                r[i] = hex[random.Next(0, 15)];
+                r[i] = hex[random.Next(0, hex.Length)];
 
             verifier = new string(r) + verifier;
 
             // add 4 random hex characters to the end of the string
             for (int i = 0; i < 4; i++)
-                r[i] = hex[random.Next(0, 15)];
+                r[i] = hex[random.Next(0, hex.Length)];
 
             verifier += new string(r);
 
