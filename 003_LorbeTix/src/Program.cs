@@ -210,8 +210,9 @@ namespace LorbeTix
             Console.WriteLine("Uninstall(): remove entry in Add/Remove Programs\n");
             RegistryKey packages = Registry.LocalMachine.OpenSubKey(m_UninstallerRegPath, true);
             // Uses the same assembly GUID as CreateUninstaller, so this removes the key that
-            // Install wrote. DeleteSubKey throws if the key is absent.
-            packages.DeleteSubKey(GetAppGuid());
+            // Install wrote. An absent Uninstall key or entry is skipped, as in CreateUninstaller.
+            if (packages != null)
+                packages.DeleteSubKey(GetAppGuid(), false);
 
             Console.WriteLine("Uninstall(): Delete scheduled task for running the client app...\n");
             // Not awaited. The task is removed in the background while uninstall continues.
