@@ -34,10 +34,9 @@ namespace TelveTia
                     string appname = AppDomain.CurrentDomain.FriendlyName;
                     DateTime curTimeUtc = DateTime.Now;
                     DateTime curTimeLocal = curTimeUtc.ToLocalTime();
-                    // The file name includes the time down to the second, so each second gets its
-                    // own file.
+                    // The file name includes the local date, so each day gets its own file.
                     string pathname = Path.Combine(curdir, appname +
-                        curTimeLocal.ToString("yyyyMMdd-HHmmss") + ".log");
+                        curTimeLocal.ToString("yyyyMMdd") + ".log");
                     curTimeUtc = DateTime.Now;
                     curTimeLocal = curTimeUtc.ToLocalTime();
 
@@ -74,8 +73,10 @@ namespace TelveTia
         }
 
         /// <summary>
-        /// Creating a missing event source needs administrative rights; if the source already
-        /// exists, its registered log name is used instead of the default.
+        /// Creating a missing event source needs administrative rights; without them the
+        /// SecurityException is traced and the message dropped, so logging never throws to the
+        /// caller. If the source already exists, its registered log name is used instead of the
+        /// default.
         /// </summary>
         public static void writeEvent(EventLogEntryType level, string fmt, params object[] args)
         {
@@ -84,15 +85,25 @@ namespace TelveTia
             int eid = 1100;
             short catg = 1;
 
-            if (EventLog.SourceExists(source))
-                entry = EventLog.LogNameFromSourceName(source, ".");
-            else
-                EventLog.CreateEventSource(source, entry);
+            try
+            {
+                if (EventLog.SourceExists(source))
+                    entry = EventLog.LogNameFromSourceName(source, ".");
+                else
+                    EventLog.CreateEventSource(source, entry);
+            }
+            catch (SecurityException ex)
+            {
+                Trace.WriteLine(ex.Message);
+                return;
+            }
 
-            EventLog el = new EventLog();
-            el.Source = source;
-            el.Log = entry;
-            el.WriteEntry(string.Format(fmt, args), level, eid, catg);
+            using (EventLog el = new EventLog())
+            {
+                el.Source = source;
+                el.Log = entry;
+                el.WriteEntry(string.Format(fmt, args), level, eid, catg);
+            }
         }
 
         /// <summary>

@@ -1061,9 +1061,9 @@ namespace TelveTia
         }
         public static string Dic2JSon(Dictionary<string, string> dict)
         {
-            // Keys and values are inserted without escaping, so a quote or backslash in a value
-            // produces malformed JSON.
-            IEnumerable<string> items = from keyValue in dict select string.Format("\"{0}\": \"{1}\"", keyValue.Key, string.Join(",", new string[] { keyValue.Value }));
+            // Backslashes and quotes in keys and values are escaped, so the JSON stays well formed.
+            Func<string, string> escape = str => str.Replace("\\", "\\\\").Replace("\"", "\\\"");
+            IEnumerable<string> items = from keyValue in dict select string.Format("\"{0}\": \"{1}\"", escape(keyValue.Key), escape(string.Join(",", new string[] { keyValue.Value })));
             return "{" + string.Join(",", items) + "}";
         }
 
@@ -1113,7 +1113,9 @@ namespace TelveTia
         {
             var ret = STATUS_SUCCESS;
             ret = EApiLibUnInitialize();
-            ret = EcIoUnInitialize();
+            // Both libraries are shut down; the first failure is the one returned.
+            var retEcIo = EcIoUnInitialize();
+            if (ret == STATUS_SUCCESS) ret = retEcIo;
 
             return ret;
         }
