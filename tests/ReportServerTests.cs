@@ -69,7 +69,7 @@ namespace Tests
         public async Task PostedReportShowsInTheCountsAndTheLastHours()
         {
             Report rpt = ObsalinApi.getReport();
-            await ObsalinApi.Post(url, rpt);
+            Assert.True(await ObsalinApi.Post(url, rpt));
 
             Assert.Equal(new[] { 1, 1, 1 }, await Counts(rpt.ComputerSn, 1));
             await ObsalinApi.ClientGetAllReportsFromLastHours(url, 1);
@@ -137,9 +137,9 @@ namespace Tests
         }
 
         [Fact]
-        public async Task PostWithNoServerReturnsWithoutThrowing()
+        public async Task PostWithNoServerReturnsFalseWithoutThrowing()
         {
-            await ObsalinApi.Post(FreeUrl(), ObsalinApi.getReport());
+            Assert.False(await ObsalinApi.Post(FreeUrl(), ObsalinApi.getReport()));
         }
     }
 }

@@ -1585,7 +1585,11 @@ namespace TelveTia
             }
         }
 
-        public async static Task Post(string ServerUrl, Report rpt)
+        /// <summary>
+        /// Returns false when the request failed with an exception, such as a network error, so
+        /// the caller can keep the report.
+        /// </summary>
+        public async static Task<bool> Post(string ServerUrl, Report rpt)
         {
 
             HttpClient client = initClient(ServerUrl);
@@ -1594,6 +1598,7 @@ namespace TelveTia
                     // The response status is not checked; only thrown exceptions are logged, so a
                     // server error reply passes silently.
                     HttpResponseMessage response = await client.PostAsJsonAsync("api/Report/" + getReportFormat(), rpt);
+                    return true;
             }
             catch (TaskCanceledException ex)
             {
@@ -1611,6 +1616,7 @@ namespace TelveTia
             {
                 Log.w("Post(): failed with Exception (server may not be running) with err: {0}", ex.Message);
             }
+            return false;
         }
         public static async Task DeleteComputer(string ServerUrl, string ComputerSn)
         {

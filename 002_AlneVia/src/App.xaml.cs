@@ -1,5 +1,6 @@
 using Microsoft.Win32;
 using System.Diagnostics;
+using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 
@@ -17,16 +18,24 @@ namespace AlneVia
         /// null rather than becoming an empty array.
         /// </summary>
         public static string[] Args = null;
+
+        /// <summary>
+        /// Named after the process and kept for its whole life; only the copy that created it
+        /// keeps running.
+        /// </summary>
+        private static Mutex m_InstanceMutex = null;
         
         void OnStartup(object sender, StartupEventArgs e)
         {
             if (e.Args.Length != 0)
                 Args = e.Args;
             // A second copy of this program ends itself at startup, so only the first running
-            // process keeps reporting.
+            // process keeps reporting. Creating the named mutex is atomic, so of two copies
+            // started together exactly one finds it new.
             Process thisProc = Process.GetCurrentProcess();
-            Process[] procs = Process.GetProcessesByName(thisProc.ProcessName);
-            if (procs.Length > 1)
+            bool bCreatedNew;
+            m_InstanceMutex = new Mutex(false, @"Global\" + thisProc.ProcessName, out bCreatedNew);
+            if (!bCreatedNew)
             {
                 thisProc.Kill();
             }

@@ -13,6 +13,7 @@ using System.Windows.Threading;
 using Microsoft.Win32;
 using TelveTia;
 using System.Diagnostics;
+using System.Security;
 
 namespace AlneVia
 {
@@ -37,6 +38,9 @@ namespace AlneVia
         bool bEapiLibraryInitialized = false;
         private string savedReportFile = @".\Data\SavedReportsFile.xml";
         private int savedReportIntervalDays = 30;
+        // Held while the saved-report file is read, sent or written, so a report saved while the
+        // saved reports are being sent is not deleted or overwritten with them.
+        private readonly SemaphoreSlim savedReportFileLock = new SemaphoreSlim(1, 1);
 
         public ObsalinRptService()
         {
@@ -71,9 +75,11 @@ namespace AlneVia
             ObsalinReportingServerUrl = ObsalinApi.getObsalinReportingServerUrl();
             reportInterval = ObsalinApi.getReportInterval();
             refreshInterval = ObsalinApi.getRefreshInterval();
-            int index1 = ObsalinReportingServerUrl.IndexOf("://");
-            int index2 = ObsalinReportingServerUrl.LastIndexOf(":");
-            ObsalinReportingServerIpAddress = ObsalinReportingServerUrl.Substring(index1 + 3, index2 - index1 - 3);
+            // Only the host is pinged. Uri reads it with or without a port; an empty URL leaves
+            // the address empty.
+            Uri serverUri;
+            if (Uri.TryCreate(ObsalinReportingServerUrl, UriKind.Absolute, out serverUri))
+                ObsalinReportingServerIpAddress = serverUri.Host;
 
 
             g_timerRefresh.Tick += new EventHandler(OnTimerRefresh);
@@ -187,12 +193,21 @@ namespace AlneVia
                 if (ObsalinReportingServerUrl != "")
                 {
                     // Reachability is checked with a ping to the host taken from the URL; a host
-                    // that drops ICMP makes every report go to the file. Ping.Send throws when the
-                    // host is empty, and the catch below then loses the report.
-                    if (IsInternetConnectionToObsalinServer() == true)
-                        await ObsalinApi.Post(ObsalinReportingServerUrl, rpt);
-                    else
-                        SaveReportToFile(rpt);
+                    // that drops ICMP makes every report go to the file, and so does a Post that
+                    // fails. Ping.Send throws when the host is empty, and the catch below then
+                    // loses the report.
+                    if (IsInternetConnectionToObsalinServer() == false || await ObsalinApi.Post(ObsalinReportingServerUrl, rpt) == false)
+                    {
+                        await savedReportFileLock.WaitAsync();
+                        try
+                        {
+                            SaveReportToFile(rpt);
+                        }
+                        finally
+                        {
+                            savedReportFileLock.Release();
+                        }
+                    }
                 }
                 string reportInfo = ReportToString(rpt);
                 WriteEvent("OnTimerReport: , to: " + ObsalinReportingServerUrl + "\n" + reportInfo);
@@ -205,6 +220,8 @@ namespace AlneVia
 
         private async void OnTimerSavedReport(object sender, EventArgs e)
         {
+            // A tick that comes while an earlier one is still sending is skipped.
+            if (!savedReportFileLock.Wait(0)) return;
             try
             {
                 // Nothing happens until the file exists and a ping succeeds; otherwise the file is
@@ -241,25 +258,21 @@ namespace AlneVia
                                 Report rpt = ConvertSavedReportNodeToReport(xmlNode);
                                 // Reachability is checked again before each report, so a
                                 // connection lost partway through keeps the reports not yet sent.
-                                if (IsInternetConnectionToObsalinServer() == true)
+                                if (IsInternetConnectionToObsalinServer() == true && await ObsalinApi.Post(ObsalinReportingServerUrl, rpt))
                                 {
-                                    await ObsalinApi.Post(ObsalinReportingServerUrl, rpt);
                                     string reportInfo = ReportToString(rpt);
                                     WriteEvent("OnTimerSavedReport: , to: " + ObsalinReportingServerUrl + "\n" + reportInfo);
-                                    // A report is removed from the document only after Post
-                                    // returns without throwing. If Post throws, the catch is
-                                    // reached without saving, so the file still holds every
-                                    // report, including those already sent, and they are sent
-                                    // again.
+                                    // A report is removed from the document only after Post has
+                                    // sent it.
                                     rootNode.RemoveChild(xmlNode);
                                     // Blocks the UI thread for 300 ms between sends.
                                     Thread.Sleep(300);
                                 }
                                 else
                                 {
-                                    // On a lost connection the sent reports are written out of the
-                                    // file and the rest are kept; xmlDoc is set to null so the
-                                    // delete below is skipped.
+                                    // On a lost connection or a failed Post the sent reports are
+                                    // written out of the file and the rest are kept; xmlDoc is set
+                                    // to null so the delete below is skipped.
                                     xmlDoc.Save(savedReportFile);
                                     xmlDoc = null;
                                     break;
@@ -280,6 +293,10 @@ namespace AlneVia
             catch (Exception ex1)
             {
                 WriteEvent("OnTimerReport - catch exception.\n" + ex1.Message);
+            }
+            finally
+            {
+                savedReportFileLock.Release();
             }
         }
 
@@ -379,12 +396,20 @@ namespace AlneVia
                 string source = "AlneVia";
                 string log = "ObsalinLog";
 
-                // Creating an event source needs administrative rights. When the source already
-                // exists its registered log is used, which may not be "ObsalinLog".
-                if (!EventLog.SourceExists(source))
-                    EventLog.CreateEventSource(source, log);
-                else
-                    log = EventLog.LogNameFromSourceName(source, ".");
+                // Creating an event source needs administrative rights; without them the message
+                // is dropped rather than thrown to the caller. When the source already exists its
+                // registered log is used, which may not be "ObsalinLog".
+                try
+                {
+                    if (!EventLog.SourceExists(source))
+                        EventLog.CreateEventSource(source, log);
+                    else
+                        log = EventLog.LogNameFromSourceName(source, ".");
+                }
+                catch (SecurityException)
+                {
+                    return;
+                }
 
                 EventLog eventLog = new EventLog();
                 eventLog.Source = source;
@@ -684,13 +709,21 @@ namespace AlneVia
 
         private bool IsInternetConnectionToObsalinServer()
         {
-            Ping pingSender = new Ping();
-            // Uses the default ping timeout and is called on the UI thread, so an unreachable
-            // server blocks the window for that long on each check.
-            PingReply reply = pingSender.Send(ObsalinReportingServerIpAddress);
-            if (reply.Status == IPStatus.Success)
-                return true;
-
+            using (Ping pingSender = new Ping())
+            {
+                try
+                {
+                    // Uses the default ping timeout and is called on the UI thread, so an
+                    // unreachable server blocks the window for that long on each check.
+                    PingReply reply = pingSender.Send(ObsalinReportingServerIpAddress);
+                    if (reply.Status == IPStatus.Success)
+                        return true;
+                }
+                catch (PingException)
+                {
+                    // A host that cannot be resolved, as when the PC is offline, is not reachable.
+                }
+            }
             return false;
         }
 
