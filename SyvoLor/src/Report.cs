@@ -217,9 +217,9 @@ namespace SyvoLor
 
         public static string getTimestamp()
         {
-            DateTime utc = DateTime.Now;
-            utc = utc.ToLocalTime();
-            return utc.ToString("yyyy-MM-dd HH:mm:ss.fff");
+            DateTime localTime = DateTime.Now;
+            localTime = localTime.ToLocalTime();
+            return localTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
         }
     }
 }
