@@ -32,13 +32,13 @@ namespace TelveTia
                 {
                     string curdir = Directory.GetCurrentDirectory();
                     string appname = AppDomain.CurrentDomain.FriendlyName;
-                    DateTime curTimeUtc = DateTime.Now;
-                    DateTime curTimeLocal = curTimeUtc.ToLocalTime();
+                    DateTime curTimeNow = DateTime.Now;
+                    DateTime curTimeLocal = curTimeNow.ToLocalTime();
                     // The file name includes the local date, so each day gets its own file.
                     string pathname = Path.Combine(curdir, appname +
                         curTimeLocal.ToString("yyyyMMdd") + ".log");
-                    curTimeUtc = DateTime.Now;
-                    curTimeLocal = curTimeUtc.ToLocalTime();
+                    curTimeNow = DateTime.Now;
+                    curTimeLocal = curTimeNow.ToLocalTime();
 
                     // The timestamp here uses 24-hour "HH" with milliseconds, e.g. "INFO 20240105
                     // 21:03:07.125: text".
@@ -80,7 +80,7 @@ namespace TelveTia
         /// </summary>
         public static void writeEvent(EventLogEntryType level, string fmt, params object[] args)
         {
-            string entry = "Obsalin Service Reporting";
+            string logName = "Obsalin Service Reporting";
             string source = "ObsalinServiceReporting-APIs";
             int eid = 1100;
             short catg = 1;
@@ -88,9 +88,9 @@ namespace TelveTia
             try
             {
                 if (EventLog.SourceExists(source))
-                    entry = EventLog.LogNameFromSourceName(source, ".");
+                    logName = EventLog.LogNameFromSourceName(source, ".");
                 else
-                    EventLog.CreateEventSource(source, entry);
+                    EventLog.CreateEventSource(source, logName);
             }
             catch (SecurityException ex)
             {
@@ -101,7 +101,7 @@ namespace TelveTia
             using (EventLog el = new EventLog())
             {
                 el.Source = source;
-                el.Log = entry;
+                el.Log = logName;
                 el.WriteEntry(string.Format(fmt, args), level, eid, catg);
             }
         }

@@ -287,12 +287,12 @@ namespace TelveTia
                 MonitorInfoString += "Week:" + ed.wMakeWeek.ToString() + " \n";
                 MonitorInfoString += "Size:" + ed.dDisplaySize.ToString("0.0") + " \n";
             }
-            byte VerMinor = 0;
+            byte VerMajor = 0;
             byte VerRevision = 0;
-            status = ObsalinVideoGetFirmwareVersion(0, ref VerMinor, ref VerRevision);
+            status = ObsalinVideoGetFirmwareVersion(0, ref VerMajor, ref VerRevision);
             if (status == STATUS_SUCCESS)
             {
-                MonitorInfoString += "FwVer:" + string.Format("{0}.{1}", VerMinor, VerRevision) + " \n";
+                MonitorInfoString += "FwVer:" + string.Format("{0}.{1}", VerMajor, VerRevision) + " \n";
             }
             else
             {
@@ -300,14 +300,14 @@ namespace TelveTia
             }
             var retArray = new Byte[64];
             status = ObsalinVideoGetMonitorPN(0, retArray, 64);
-            var s = "";
+            var partNumber = "";
             if (status == STATUS_SUCCESS)
             {
                 // Buffers are zero-filled before the call, so stripping NUL characters after
                 // decoding removes the terminator and any unused tail.
-                s = System.Text.Encoding.UTF8.GetString(retArray, 0, retArray.Length);
-                s = s.Replace("\0", string.Empty);
-                MonitorInfoString += "Obsalin PN:" + s + " \n";
+                partNumber = System.Text.Encoding.UTF8.GetString(retArray, 0, retArray.Length);
+                partNumber = partNumber.Replace("\0", string.Empty);
+                MonitorInfoString += "Obsalin PN:" + partNumber + " \n";
             }
             else
             {
@@ -316,12 +316,12 @@ namespace TelveTia
 
             var retArray2 = new Byte[64];
             status = ObsalinVideoGetMonitorAsciiSN(0, retArray2, 64);
-            var s3 = "";
+            var serialNumber = "";
             if (status == STATUS_SUCCESS)
             {
-                s3 = System.Text.Encoding.UTF8.GetString(retArray2, 0, retArray2.Length);
-                s3 = s3.Replace("\0", string.Empty);
-                MonitorInfoString += "Obsalin SN:" + s3 + " \n";
+                serialNumber = System.Text.Encoding.UTF8.GetString(retArray2, 0, retArray2.Length);
+                serialNumber = serialNumber.Replace("\0", string.Empty);
+                MonitorInfoString += "Obsalin SN:" + serialNumber + " \n";
             }
             else
             {
@@ -338,7 +338,7 @@ namespace TelveTia
                 MonitorInfoString += "Obsalin Monitor Power:n/a \n";
             }
             //udt_Report changed from varchar(50) to varchar(1024)
-            if ((MonitorInfoString.Count<char>()) > 1023) MonitorInfoString = MonitorInfoString.Substring(0, 1023);
+            if (MonitorInfoString.Length > 1023) MonitorInfoString = MonitorInfoString.Substring(0, 1023);
 
 
             return MonitorInfoString;
@@ -365,7 +365,7 @@ namespace TelveTia
             foreach (ManagementObject managObj in managCol)
             {
                 Object RetVal = managObj.Properties["processorID"].Value;
-                if (RetVal != null) processorSN = managObj.Properties["processorID"].Value.ToString();
+                if (RetVal != null) processorSN = RetVal.ToString();
                 else processorSN = "";
                 // Only the first processor instance is used; a null processorID yields an empty
                 // string rather than an exception.
@@ -519,7 +519,7 @@ namespace TelveTia
             UInt32 len = (uint)message.Capacity;
 
             UInt32 nCount;
-            UInt32 nLevel = 0;
+            UInt32 nTotalOnHours = 0;
             UInt32 nUseHours = 0;
             try
             {
@@ -546,11 +546,10 @@ namespace TelveTia
                     nCount = ObsalinVideoGetMonitorCount();             // 22", 24", 15"=Obsalin8201L_05B0
                     for (int i = 0; i < nCount; ++i)
                     {
-                        ret = ObsalinVideoGetMonitorOnTime(i, ref nLevel, ref nUseHours);
-                        UInt32 UsedHours = nUseHours;
+                        ret = ObsalinVideoGetMonitorOnTime(i, ref nTotalOnHours, ref nUseHours);
                         if (ret == STATUS_SUCCESS)
                         {
-                            strReturn = UsedHours.ToString();
+                            strReturn = nUseHours.ToString();
                             break;
                         }
                     }
@@ -588,12 +587,11 @@ namespace TelveTia
                     nCount = ObsalinVideoGetMonitorCount();             // 22", 24", 15"=Obsalin8201L_05B0
                     for (int i = 0; i < nCount; ++i)
                     {
-                        UInt32 MinPanelBrightness = 0;
-                        ret = ObsalinVideoGetBrightness(i, ref MinPanelBrightness);
-                        UInt32 Level = MinPanelBrightness;
+                        UInt32 PanelBrightness = 0;
+                        ret = ObsalinVideoGetBrightness(i, ref PanelBrightness);
                         if (ret == STATUS_SUCCESS)
                         {
-                            strReturn = Level.ToString();
+                            strReturn = PanelBrightness.ToString();
                             break;
                         }
                     }
