@@ -26,7 +26,7 @@ namespace AlneVia
         private const uint STATUS_SUCCESS = 0x00000000;
         private const uint STATUS_ERROR = 0x0000270F;
 
-        private static readonly object locker1 = new object();
+        private static readonly object reportLock = new object();
 
         private DispatcherTimer g_timerReport = new DispatcherTimer();
         private DispatcherTimer g_timerRefresh = new DispatcherTimer();
@@ -137,7 +137,7 @@ namespace AlneVia
             try
             {
                 Report rpt;
-                lock (locker1)
+                lock (reportLock)
                 {
                     // getReport runs under the same lock as the reset in OnTimerReport, so a
                     // refresh read never sees the maxima or the touch count halfway through being
@@ -177,7 +177,7 @@ namespace AlneVia
             try
             {
                 Report rpt;
-                lock (locker1)
+                lock (reportLock)
                 {
                     // The report is read and the running maxima and touch count are cleared under
                     // one lock, so each report covers exactly one report interval and no reading
@@ -189,7 +189,7 @@ namespace AlneVia
                     ObsalinApi.CpuFan2SpeedMax = -1;
                     ObsalinApi.setTouchCount(0);
                 }
-                /// 2.2 Send report to cloud server
+                // Send report to cloud server
                 if (ObsalinReportingServerUrl != "")
                 {
                     // Reachability is checked with a ping to the host taken from the URL; a host
@@ -230,7 +230,7 @@ namespace AlneVia
                 {
                     if (ObsalinReportingServerUrl != "")
                     {
-                        /// 2.2 Send saved report to cloud server
+                        // Send saved report to cloud server
                         if (IsInternetConnectionToObsalinServer() == true)
                         {
                             XmlDocument xmlDoc = LoadSavedReportsFromFile();
@@ -306,12 +306,12 @@ namespace AlneVia
         string ReadSystemRegistryValue(string name, string defaultData)
         {
             string REGISTRY_KEYNAME = @"SOFTWARE\Obsalin Touch Solutions";
-            string REGISTRY_NETWORK = @"AlneVia";
+            string REGISTRY_PRODUCT = @"AlneVia";
             string result = "";
 
             RegistryKey baseKey = null;
             RegistryKey parentKey = null;
-            RegistryKey netKey = null;
+            RegistryKey productKey = null;
 
             // The view is picked explicitly so a 32-bit process on 64-bit Windows uses the 64-bit
             // hive, not the WOW6432Node copy.
@@ -325,43 +325,40 @@ namespace AlneVia
             if (parentKey == null)
             {
                 parentKey = baseKey.CreateSubKey(REGISTRY_KEYNAME, true);
-                netKey = parentKey.CreateSubKey(REGISTRY_NETWORK, true);
-                netKey.SetValue(name, defaultData);
+                productKey = parentKey.CreateSubKey(REGISTRY_PRODUCT, true);
+                productKey.SetValue(name, defaultData);
                 result = defaultData;
             }
             else
             {
-                netKey = parentKey.OpenSubKey(REGISTRY_NETWORK, true);
-                if (netKey == null)
-                    netKey = parentKey.CreateSubKey(REGISTRY_NETWORK, true);
+                productKey = parentKey.OpenSubKey(REGISTRY_PRODUCT, true);
+                if (productKey == null)
+                    productKey = parentKey.CreateSubKey(REGISTRY_PRODUCT, true);
 
                 // A missing value is written back with the default, so the first read also sets
                 // the default in the registry. A value that is not a string makes the cast throw.
-                result = (String)netKey.GetValue(name);
+                result = (String)productKey.GetValue(name);
                 if (result == null)
                 {
-                    netKey.SetValue(name, defaultData);
+                    productKey.SetValue(name, defaultData);
                     result = defaultData;
                 }
             }
             // Keys are closed by hand; if any step above throws they stay open until collected.
-            netKey.Close();
+            productKey.Close();
             parentKey.Close();
             baseKey.Close();
-            netKey = null;
-            parentKey = null;
-            baseKey = null;
             return result;
         }
 
         void WriteSystemRegistryValue(string name, string data)
         {
             string REGISTRY_KEYNAME = @"SOFTWARE\Obsalin Touch Solutions";
-            string REGISTRY_NETWORK = @"AlneVia";
+            string REGISTRY_PRODUCT = @"AlneVia";
 
             RegistryKey baseKey = null;
             RegistryKey parentKey = null;
-            RegistryKey netKey = null;
+            RegistryKey productKey = null;
 
             if (Environment.Is64BitOperatingSystem)
                 baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
@@ -372,23 +369,20 @@ namespace AlneVia
             if (parentKey == null)
             {
                 parentKey = baseKey.CreateSubKey(REGISTRY_KEYNAME, true);
-                netKey = parentKey.CreateSubKey(REGISTRY_NETWORK, true);
-                netKey.SetValue(name, data);
+                productKey = parentKey.CreateSubKey(REGISTRY_PRODUCT, true);
+                productKey.SetValue(name, data);
             }
             else
             {
-                netKey = parentKey.OpenSubKey(REGISTRY_NETWORK, true);
-                if (netKey == null)
-                    netKey = parentKey.CreateSubKey(REGISTRY_NETWORK, true);
+                productKey = parentKey.OpenSubKey(REGISTRY_PRODUCT, true);
+                if (productKey == null)
+                    productKey = parentKey.CreateSubKey(REGISTRY_PRODUCT, true);
 
-                netKey.SetValue(name, data);
+                productKey.SetValue(name, data);
             }
-            netKey.Close();
+            productKey.Close();
             parentKey.Close();
             baseKey.Close();
-            netKey = null;
-            parentKey = null;
-            baseKey = null;
         }
 
         public void WriteEvent(string message, EventLogEntryType level = EventLogEntryType.Information)
@@ -417,30 +411,25 @@ namespace AlneVia
 
                 eventLog.WriteEntry(message, level);
                 eventLog.Close();
-                eventLog = null;
             }
 
         private void SaveReportToFile(Report rpt)
         {
             string filePath = @".\Data";
             bool isDirExist = Directory.Exists(filePath);
-            DirectoryInfo dInfo2 = null;
             FileStream fStream = null;
             if (!isDirExist)
             {
-                dInfo2 = Directory.CreateDirectory(filePath);
-                dInfo2 = null;
+                Directory.CreateDirectory(filePath);
             }
 
             //Create file
-            DateTime now = DateTime.Now;
             // An empty file fails to load as XML, so the catch below starts a fresh "reports"
             // root.
             if (!File.Exists(savedReportFile))
             {
                 fStream = File.Create(savedReportFile);
                 fStream.Close();
-                fStream = null;
             }
             XmlNode xmlRoot;
             XmlNode xmlReport;
@@ -604,8 +593,6 @@ namespace AlneVia
 
             //save report file
             xmlDoc.Save(savedReportFile);
-
-            xmlDoc = null;
         }
 
         private XmlDocument LoadSavedReportsFromFile()
@@ -616,7 +603,6 @@ namespace AlneVia
             if (!isDirExist)
                 return null;
             //open report file
-            DateTime now = DateTime.Now;
             if (!File.Exists(savedReportFile))
                 return null;
 
@@ -730,7 +716,6 @@ namespace AlneVia
         private bool IsSavedReportFileExist()
         {
             string savedReportDir = @".\Data";
-            bool dirExist = Directory.Exists(savedReportDir);
             if (!Directory.Exists(savedReportDir))
                 return false;
             if (!File.Exists(savedReportFile))
@@ -748,15 +733,13 @@ namespace AlneVia
             string savedReportDir = @".\Data";
             if (!Directory.Exists(savedReportDir))
             {
-                DirectoryInfo dInfo = Directory.CreateDirectory(savedReportDir);
-                dInfo = null;
+                Directory.CreateDirectory(savedReportDir);
             }
             //Create file
             if (!File.Exists(savedReportFile))
             {
                 FileStream fStream = File.Create(savedReportFile);
                 fStream.Close();
-                fStream = null;
             }
 
             return true;
