@@ -183,8 +183,6 @@ namespace LorbeTix
             Console.WriteLine("Uninstall(): Uninstall EAPI\n");
 
             Process pExec = new Process();
-
-            pExec = new Process();
             pExec.StartInfo.FileName = m_EapiSetup;
             pExec.StartInfo.Arguments = "/x /s /v/qn";
             pExec.EnableRaisingEvents = true;
@@ -226,19 +224,19 @@ namespace LorbeTix
 
         private static void DeleteSelf()
         {
-            string batpath = @"@ECHO OFF" + "\n";
+            string batchText = @"@ECHO OFF" + "\n";
             // Pinging localhost is a delay of a few seconds, so this process can exit before the
             // batch deletes its executable.
-            batpath += @"PING 127.0.0.1 > nul" + "\n";
-            batpath += @"DEL /F /Q """ + m_TargetDir + @"\LorbeTix.exe""" + "\n";
-            batpath += @"RD /S /Q """ + m_TargetDir + @"""" + "\n";
+            batchText += @"PING 127.0.0.1 > nul" + "\n";
+            batchText += @"DEL /F /Q """ + m_TargetDir + @"\LorbeTix.exe""" + "\n";
+            batchText += @"RD /S /Q """ + m_TargetDir + @"""" + "\n";
             // The batch file deletes itself last. Because the name is relative, the batch must run
             // with the same working directory it was written to.
-            batpath += @"DEL /F /Q DelLorbeTix.bat";
+            batchText += @"DEL /F /Q DelLorbeTix.bat";
 
             // Relative path, so the file lands in the current working directory, not in the target
             // folder that the RD line removes.
-            File.WriteAllText("DelLorbeTix.bat", batpath);
+            File.WriteAllText("DelLorbeTix.bat", batchText);
             Process.Start("DelLorbeTix.bat");
         }
 
@@ -268,8 +266,8 @@ namespace LorbeTix
             Assembly asm = Assembly.GetExecutingAssembly();
             // Indexing [0] throws if the assembly has no GuidAttribute. The GUID is the registry
             // subkey name under the Uninstall path.
-            GuidAttribute guidAttrr = (GuidAttribute)asm.GetCustomAttributes(typeof(GuidAttribute), true)[0];
-            string appGuid = guidAttrr.Value.ToString();
+            GuidAttribute guidAttr = (GuidAttribute)asm.GetCustomAttributes(typeof(GuidAttribute), true)[0];
+            string appGuid = guidAttr.Value;
             return appGuid;
         }
 
